@@ -4,6 +4,13 @@
 namespace CynoLin.Annotations
 {
   /// <summary>
+  /// Indicates that the value of the marked element can never be null.
+  /// </summary>
+  [System.AttributeUsage(System.AttributeTargets.Method | System.AttributeTargets.Parameter | System.AttributeTargets.Property |
+    System.AttributeTargets.Delegate | System.AttributeTargets.Field | System.AttributeTargets.Event)]
+  public sealed class NotNullAttribute : System.Attribute { }
+
+  /// <summary>
   /// Indicates that marked parameter or method parameter should be highlighted when value is not registered
   ///   in <see cref="T:System.Text.RegularExpressions.Regex"/>.
   /// </summary>

@@ -142,7 +142,7 @@ namespace CynoLin.Helpers
     /// Returns DateTime.MinValue, converted to application time, when parsing fails, because the
     /// result of TryParseExact is ignored.
     /// </summary>
-    internal static DateTime ParseDate(string value, string format, bool trimDay = false)
+    internal static DateTime ParseDate(string value, string format = Formats.DATE, bool trimDay = false)
     {
       if (!string.IsNullOrEmpty(value))
       {
