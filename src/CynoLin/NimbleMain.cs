@@ -39,6 +39,17 @@ namespace CynoLin
         private SettingsUI.SettingsUi _settingsUi;
         private bool _connected;
 
+        public void Connect(IConnection connection)
+        {
+            _connection = connection;
+            _options = connection.Options as NimbleStreamNtOptions;
+            _api = new ProviderApi(this);
+            _api.Authorized += ApiOnAuthorized;
+            AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
+            _connected = true;
+            _api.Connect();
+        }
+
         internal void UpdateLog(string methodName, string message, bool isError = false)
         {
             if (_connection != null)
