@@ -527,7 +527,7 @@ namespace CynoLin
                     // UpdateMarketData, which loops over the old list, never sees it change
                     // mid-loop. Adding the same instrument twice throws, and the exception is
                     // logged below.
-                    l1sub.L1Callbacks = new SortedList<Instrument, Action<MarketDataType, double, long, DateTime, long>>(l1sub.L1Callbacks) { { instrument, callback } };
+                    l1sub.L1Callbacks = new WrpL1SubscriptionList(l1sub.L1Callbacks) { { instrument, callback } };
                     _api.SubscribeMarketData(uiToMdSymbol.Key, uiToMdSymbol.Value);
                 }
             }

@@ -9,9 +9,8 @@ namespace CynoLin.DataObjects
     {
         public Instrument Instrument { get; set; }
         /// <summary>
-        /// Callbacks keyed by instrument; SortedList needs Instrument to be comparable and rejects
-        /// duplicate keys.
+        /// Callbacks keyed by instrument, ordered by instrument Id; duplicate keys are rejected.
         /// </summary>
-        public SortedList<Instrument, Action<MarketDataType, double, long, DateTime, long>> L1Callbacks = new SortedList<Instrument, Action<MarketDataType, double, long, DateTime, long>>(); //adapter driver listener
+        public WrpL1SubscriptionList L1Callbacks = new WrpL1SubscriptionList(); //adapter driver listener
     }
 }
