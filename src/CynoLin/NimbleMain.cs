@@ -176,6 +176,7 @@ namespace CynoLin
                         }
 
                         bars?.Add(item.Open, item.High, item.Low, item.Close, item.LastTradeTime, item.TradedQty, double.MinValue, double.MinValue);
+                        if (bars != null) global::Helpers.OpenInterestCache.Add(bars, item.LastTradeTime, (int)item.OpenInterest);
                     }
                     // Progress steps once per item, including items skipped by the zero-volume
                     // filter. Yet SetUp in RequestBars sets a total of 1.
