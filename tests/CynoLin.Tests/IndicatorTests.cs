@@ -1,0 +1,53 @@
+using System;
+using System.Globalization;
+using Helpers;
+using VeltaLia.Cbi;
+using VeltaLia.Data;
+using VeltaLia.NinjaScript.Indicators;
+using Xunit;
+
+namespace CynoLin.Tests
+{
+    public class IndicatorTests
+    {
+        [Fact]
+        public void IndicatorShowsHistoricalAndLiveOpenInterest()
+        {
+            using (var h = new Harness())
+            {
+                var instrument = h.Continue(h.OpenSettings(), "FUTIDX_NIFTY_MAR")[0];
+                var bars = MarketDataTests.Request(h, instrument, BarsPeriodType.Minute, out _);
+                Assert.Equal(1100, OpenInterestCache.Get(bars, bars.GetTime(0)));
+
+                var indicator = new NimbleOpenInterestIndicator();
+                indicator.Run(bars);
+                // The last bar has no open interest, so the one before carries over.
+                Assert.Equal(new double[] { 1100, 1100, 1200, 1200 }, new[] { indicator.GetValue(0), indicator.GetValue(1), indicator.GetValue(2), indicator.GetValue(3) });
+
+                indicator.Update(new MarketDataEventArgs { MarketDataType = MarketDataType.OpenInterest, Volume = 1500 });
+                Assert.Equal(1500, indicator.GetValue(3));
+
+                var host = new Indicator();
+                Assert.Same(host.NimbleOpenInterestIndicator(indicator), host.NimbleOpenInterestIndicator(indicator));
+                Assert.NotSame(host.NimbleOpenInterestIndicator(indicator), host.NimbleOpenInterestIndicator(new Indicator()));
+
+                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+                Assert.Equal("1,235", indicator.FormatPriceMarker(1234.6));
+            }
+        }
+
+        [Fact]
+        public void DateRounding()
+        {
+            var time = new DateTime(2025, 3, 10, 7, 30, 0, DateTimeKind.Utc);
+            var hour = TimeSpan.FromHours(1);
+            Assert.Equal(new DateTime(2025, 3, 10, 8, 0, 0), time.RoundUp(hour));
+            Assert.Equal(DateTimeKind.Utc, time.RoundUp(hour).Kind);
+            Assert.Equal(new DateTime(2025, 3, 10, 8, 0, 0), time.AddMinutes(30).RoundUp(hour));
+            Assert.Equal(new DateTime(2025, 3, 10, 7, 0, 0), time.AddMinutes(29).RoundDown(hour));
+            // Exactly half rounds down.
+            Assert.Equal(new DateTime(2025, 3, 10, 7, 0, 0), time.RoundToNearest(hour));
+            Assert.Equal(new DateTime(2025, 3, 10, 8, 0, 0), time.AddMinutes(1).RoundToNearest(hour));
+        }
+    }
+}
