@@ -67,7 +67,7 @@ namespace CynoLin.Tests
                 var count = updates.Count;
                 Thread.Sleep(500);
                 Assert.Equal(count, updates.Count);
-                Assert.True(18 + count < 45);
+                Assert.Empty((System.Collections.IDictionary)typeof(NimbleMain).GetField("_l1Subs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.Adapter));
             }
         }
 
