@@ -45,7 +45,7 @@ namespace CynoLin.Tests
             using (var h = new Harness())
             {
                 var vm = h.OpenSettings();
-                h.Continue(vm, "INFY", "FUTIDX_NIFTY_APR");
+                h.Continue(vm, "INFY", "FUTIDX_NIFTY_APR", "OPTIDX_NIFTY_22000CE");
 
                 vm.InstrumentSettings.SelectedExchange = vm.Exchanges[0];
                 var before = Harness.Find(vm, "FUTIDX_NIFTY_APR");
@@ -55,8 +55,10 @@ namespace CynoLin.Tests
                 Assert.False(Harness.Find(vm, "FUTIDX_NIFTY_MAR").IsEnabled);
 
                 Harness.Find(vm, "INFY").IsEnabled = false;
+                Harness.Find(vm, "OPTIDX_NIFTY_22000CE").IsEnabled = false;
                 vm.ContinueCommand.Execute(null);
                 Assert.Null(MasterInstrument.DbGet("INFY", InstrumentType.Stock));
+                Assert.Null(MasterInstrument.DbGet("NIFTY27MAR25_22000CE", InstrumentType.Stock));
                 Assert.NotNull(MasterInstrument.DbGet("NIFTY24APR25FUT", InstrumentType.Future));
             }
         }

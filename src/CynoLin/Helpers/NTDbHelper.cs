@@ -73,9 +73,16 @@ namespace CynoLin.Helpers
       Parallel.ForEach(removable, instrument =>
       {
         var expire = InstrumentHelper.ParseDate(instrument.ProductMonth, Formats.DATE, trimDay: true);
-        var ninjaInstrument = Instrument.DbGet(instrument.TradeSymbol, InstrumentHelper.ToInstrumentType(instrument),
+        // Options are kept under a Stock master, as GetMasterInstrument creates them.
+        var type = InstrumentHelper.ToInstrumentType(instrument);
+        if (type == InstrumentType.Option)
+        {
+          type = InstrumentType.Stock;
+        }
+
+        var ninjaInstrument = Instrument.DbGet(instrument.TradeSymbol, type,
           Exchange.Nse, expire, 0, OptionRight.Unknown);
-        var master = MasterInstrument.DbGet(instrument.TradeSymbol, InstrumentHelper.ToInstrumentType(instrument));
+        var master = MasterInstrument.DbGet(instrument.TradeSymbol, type);
         if (ninjaInstrument != null)
         {
           ninjaInstrument.DbRemove();
