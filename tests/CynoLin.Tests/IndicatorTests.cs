@@ -31,8 +31,7 @@ namespace CynoLin.Tests
                 Assert.Same(host.NimbleOpenInterestIndicator(indicator), host.NimbleOpenInterestIndicator(indicator));
                 Assert.NotSame(host.NimbleOpenInterestIndicator(indicator), host.NimbleOpenInterestIndicator(new Indicator()));
 
-                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-                Assert.Equal("1,235", indicator.FormatPriceMarker(1234.6));
+                Assert.Equal(1235.ToString("N0", CultureInfo.CurrentCulture), indicator.FormatPriceMarker(1234.6));
             }
         }
 

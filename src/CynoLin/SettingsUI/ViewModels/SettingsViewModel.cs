@@ -189,6 +189,7 @@ namespace CynoLin.SettingsUI.ViewModels
             _api.UpdateInstruments();
             NTDbHelper.RemoveInstruments(removable);
             _api.InstrumentsInitiated();
+            // UpdateInstruments reloaded the instruments from their files: show the reloaded ones.
             InstrumentSettings.SelectedExchange = InstrumentSettings.SelectedExchange;
         }
 
