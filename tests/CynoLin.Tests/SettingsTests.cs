@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using CynoLin.Cache;
 using CynoLin.Helpers;
@@ -96,6 +98,8 @@ namespace CynoLin.Tests
             using (var h = new Harness())
             {
                 var vm = h.OpenSettings();
+                // A temp file left by an earlier save whose replace step failed.
+                File.WriteAllText(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\nimbleStreamNTPlugin\\Misc\\localsettings.xml.tmp", "stale");
                 vm.FilterZeroVolumeTicks = true;
                 Assert.True(LocalSettings.Load().FilterZeroVolumeTicks);
                 vm.FilterZeroVolumeTicks = false;

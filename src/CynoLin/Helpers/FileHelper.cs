@@ -80,8 +80,8 @@ namespace CynoLin.Helpers
     }
 
     /// <summary>
-    /// Opens the file in append mode, so a ".tmp" file left behind by an earlier failed save would
-    /// be extended rather than overwritten.
+    /// Overwrites the file, so a ".tmp" file left behind by an earlier failed save is replaced
+    /// rather than extended.
     /// </summary>
     private static bool DirectWrite(string fileName, string value, string localPath)
     {
@@ -113,7 +113,7 @@ namespace CynoLin.Helpers
           // Keeps the buffer between 1 and 256 characters, since an empty value would otherwise
           // give a zero size, which StreamWriter rejects.
           var writeBuffer = Math.Max(1, Math.Min(value.Length, 256));
-          using (var fileStream = new StreamWriter(fullPath, append: true, DefaultEncoding, writeBuffer))
+          using (var fileStream = new StreamWriter(fullPath, append: false, DefaultEncoding, writeBuffer))
           {
             fileStream.Write(value);
             fileStream.Flush();
