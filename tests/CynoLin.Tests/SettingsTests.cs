@@ -56,9 +56,21 @@ namespace CynoLin.Tests
                 Assert.True(Harness.Find(vm, "FUTIDX_NIFTY_APR").IsEnabled);
                 Assert.False(Harness.Find(vm, "FUTIDX_NIFTY_MAR").IsEnabled);
 
+                // A platform list holding two instruments of the option's master.
+                var option = Instrument.All.First(c => c.MasterInstrument.Name == "NIFTY27MAR25_22000CE").MasterInstrument;
+                option.CreateInstruments(22000, OptionRight.Call);
+                var list = new InstrumentList();
+                foreach (var instrument in Instrument.All.Where(c => c.MasterInstrument == option))
+                {
+                    list.Instruments.Add(instrument);
+                }
+                InstrumentList.All.Add(list);
+
                 Harness.Find(vm, "INFY").IsEnabled = false;
                 Harness.Find(vm, "OPTIDX_NIFTY_22000CE").IsEnabled = false;
                 vm.ContinueCommand.Execute(null);
+                InstrumentList.All.Remove(list);
+                Assert.Empty(list.Instruments);
                 Assert.Null(MasterInstrument.DbGet("INFY", InstrumentType.Stock));
                 Assert.Null(MasterInstrument.DbGet("NIFTY27MAR25_22000CE", InstrumentType.Stock));
                 Assert.NotNull(MasterInstrument.DbGet("NIFTY24APR25FUT", InstrumentType.Future));

@@ -4,7 +4,6 @@ using VeltaLia.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using System.Xml.Linq;
 
 namespace CynoLin.Helpers
@@ -40,7 +39,7 @@ namespace CynoLin.Helpers
           // Each rollover's contract month is cut back to the first of the month so that it
           // matches the expiry that RemoveInstruments computes.
           var items = group.Select(c => new Rollover { ContractMonth = InstrumentHelper.ParseDate(c.ProductMonth, Formats.DATE, trimDay: true), Date = InstrumentHelper.ParseDate(c.Expiry, Formats.DATE) });
-          foreach (var item in items)
+          foreach (var item in items.Where(c => !master.RolloverCollection.Any(r => r.ContractMonth == c.ContractMonth && r.Date == c.Date)))
           {
             master.RolloverCollection.Add(item);
           }
@@ -51,8 +50,9 @@ namespace CynoLin.Helpers
           var right = InstrumentHelper.GetOptionRight(item.OptionType);
           master.CreateInstruments(0, OptionRight.Unknown);
 
-          // One Instrument element is appended per item on every call, so repeated updates add
-          // duplicate entries. GetInstrument takes the first match.
+          // One Instrument element is kept per identifier, so repeated updates add no duplicate
+          // entries.
+          if (master.UserData.Element("Instruments")?.Elements("Instrument").Any(c => (string)c.Attribute("Identifier") == item.Identifier) == true) continue;
           master
             .UserData
             .Element("Instruments")?
@@ -66,11 +66,11 @@ namespace CynoLin.Helpers
     }
 
     /// <summary>
-    /// Runs in parallel over the platform's shared collections.
+    /// Runs one instrument at a time, as the platform's shared collections are not thread-safe.
     /// </summary>
     internal static void RemoveInstruments(IEnumerable<InstrumentInfo> removable)
     {
-      Parallel.ForEach(removable, instrument =>
+      foreach (var instrument in removable)
       {
         var expire = InstrumentHelper.ParseDate(instrument.ProductMonth, Formats.DATE, trimDay: true);
         // Options are kept under a Stock master, as GetMasterInstrument creates them.
@@ -108,19 +108,17 @@ namespace CynoLin.Helpers
           master.DbRemove();
           foreach (var instrumentList in InstrumentList.All)
           {
-            // Modifying the list ends its enumeration, so the loop breaks after the first removal
-            // in each list.
-            foreach (var item in instrumentList.Instruments)
+            // A copy is walked, since modifying the list would end its enumeration.
+            foreach (var item in instrumentList.Instruments.ToList())
             {
               if (ReferenceEquals(item.MasterInstrument, master))
               {
                 instrumentList.Instruments.Remove(item);
-                break;
               }
             }
           }
         }
-      });
+      }
     }
 
     /// <summary>
