@@ -89,13 +89,19 @@ namespace VeltaLia.Gui.NinjaScript
             CurrentBar = -1;
             Value.Clear();
             State = State.Historical;
-            for (var i = 0; i < bars.Count; i++)
+            UpdateBars();
+            State = State.Realtime;
+        }
+
+        // Runs OnBarUpdate for each bar added to Bars since the last one, as live bars arrive.
+        public void UpdateBars()
+        {
+            for (var i = CurrentBar + 1; i < Bars.Count; i++)
             {
                 CurrentBar = i;
                 Value.Grow(i + 1);
                 OnBarUpdate();
             }
-            State = State.Realtime;
         }
 
         public void Update(MarketDataEventArgs marketDataUpdate)

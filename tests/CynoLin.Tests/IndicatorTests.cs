@@ -27,6 +27,18 @@ namespace CynoLin.Tests
                 indicator.Update(new MarketDataEventArgs { MarketDataType = MarketDataType.OpenInterest, Volume = 1500 });
                 Assert.Equal(1500, indicator.GetValue(3));
 
+                // Live bars with no history: the first has no previous value, a later one carries it.
+                var live = new Bars(instrument, bars.BarsPeriod, bars.FromDate, bars.ToDate);
+                var liveIndicator = new NimbleOpenInterestIndicator();
+                liveIndicator.Run(live);
+                live.Add(1, 1, 1, 1, bars.ToDate, 1, 1, 1);
+                liveIndicator.UpdateBars();
+                Assert.Equal(0, liveIndicator.GetValue(0));
+                liveIndicator.Update(new MarketDataEventArgs { MarketDataType = MarketDataType.OpenInterest, Volume = 1500 });
+                live.Add(1, 1, 1, 1, bars.ToDate.AddMinutes(1), 1, 1, 1);
+                liveIndicator.UpdateBars();
+                Assert.Equal(1500, liveIndicator.GetValue(1));
+
                 var host = new Indicator();
                 Assert.Same(host.NimbleOpenInterestIndicator(indicator), host.NimbleOpenInterestIndicator(indicator));
                 Assert.NotSame(host.NimbleOpenInterestIndicator(indicator), host.NimbleOpenInterestIndicator(new Indicator()));

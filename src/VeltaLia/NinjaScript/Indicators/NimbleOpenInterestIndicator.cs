@@ -62,8 +62,8 @@ namespace VeltaLia.NinjaScript.Indicators
             else
             {
                 // A new live bar starts at 0 until an open-interest tick arrives, so the previous
-                // value is carried forward meanwhile.
-                if (Value[0] == 0)
+                // value is carried forward meanwhile; the first bar has none and keeps 0.
+                if (Value[0] == 0 && CurrentBar > 0)
                     Value[0] = Value[1];
             }
         }
