@@ -521,7 +521,7 @@ namespace CynoLin
                     {
                         // Subscriptions are keyed by the vendor symbol, so several instruments can
                         // share one entry.
-                        _l1Subs.TryAdd(uiToMdSymbol.Value, l1sub = new WrpL1Subscription { Instrument = instrument });
+                        l1sub = _l1Subs.GetOrAdd(uiToMdSymbol.Value, new WrpL1Subscription { Instrument = instrument });
                     }
 
                     // The callback list is replaced with a copy, not changed in place. That way
@@ -551,9 +551,14 @@ namespace CynoLin
                 var uiToMdSymbol = Helpers.InstrumentHelper.GetInstrument(instrument);
                 if (_l1Subs.TryGetValue(uiToMdSymbol.Value, out WrpL1Subscription value))
                 {
+                    // The callback list is replaced with a changed copy, as in
+                    // SubscribeMarketData, so a running UpdateMarketData loop never sees it change.
                     // The vendor feed is dropped only when the last instrument using it is
                     // removed.
-                    if (value.L1Callbacks.Remove(instrument) && value.L1Callbacks.Count == 0)
+                    var callbacks = new WrpL1SubscriptionList(value.L1Callbacks);
+                    var removed = callbacks.Remove(instrument);
+                    value.L1Callbacks = callbacks;
+                    if (removed && callbacks.Count == 0)
                     {
                         _api.UnsubscribeMarketData(uiToMdSymbol.Key, uiToMdSymbol.Value);
                         _ = _l1Subs.TryRemove(uiToMdSymbol.Value, out _);
