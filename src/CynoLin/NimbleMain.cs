@@ -358,7 +358,7 @@ namespace CynoLin
             }
             foreach (var item in dict)
             {
-                _api.RequesHistoryData(item.Value.Bars.FromDate, item.Value.Bars.ToDate, item.Value.HistoryType, item.Key, item.Value.Instrument.Value, item.Value.Instrument.Key, false);
+                _api.RequestHistoryData(item.Value.Bars.FromDate, item.Value.Bars.ToDate, item.Value.HistoryType, item.Key, item.Value.Instrument.Value, item.Value.Instrument.Key, false);
             }
         }
 
@@ -476,7 +476,7 @@ namespace CynoLin
                     var uiToMdSymbol = Helpers.InstrumentHelper.GetInstrument(barsInfo.Bars.Instrument);
                     barsInfo.HistoryType = historyType;
                     barsInfo.Instrument = uiToMdSymbol;
-                    _api.RequesHistoryData(barsInfo.Bars.FromDate, barsInfo.Bars.ToDate, historyType, state, uiToMdSymbol.Value, uiToMdSymbol.Key, false);
+                    _api.RequestHistoryData(barsInfo.Bars.FromDate, barsInfo.Bars.ToDate, historyType, state, uiToMdSymbol.Value, uiToMdSymbol.Key, false);
                 }
                 else
                 {

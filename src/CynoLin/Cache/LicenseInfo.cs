@@ -53,7 +53,7 @@ namespace CynoLin.Cache
         private void InitAppId()
         {
             AppId = SysInfo.GetBackCompatibleAppID();
-            HardwareID = SysInfo.GetApplicaitonID();
+            HardwareID = SysInfo.GetApplicationID();
         }
     }
 }

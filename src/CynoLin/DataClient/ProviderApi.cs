@@ -112,7 +112,7 @@ namespace CynoLin.DataClient
             _client.SubscribeRealtime(exchange, instrument, true);
         }
 
-        internal void RequesHistoryData(DateTime start, DateTime end, HistoryType periodicity, string state, string uiSymbol, string exchange = null, bool isOptionalName = false)
+        internal void RequestHistoryData(DateTime start, DateTime end, HistoryType periodicity, string state, string uiSymbol, string exchange = null, bool isOptionalName = false)
         {
             if (isOptionalName)
             {
@@ -224,7 +224,7 @@ namespace CynoLin.DataClient
         internal event ExchangesResult ExchangeLoaded;
         internal event EventHandler ServerInfoChanged;
 
-        private void OnExchagesLoaded(List<LocalInstruments> Exchanges)
+        private void OnExchangesLoaded(List<LocalInstruments> Exchanges)
         {
             var handler = ExchangeLoaded;
             handler?.Invoke(Exchanges);
@@ -345,7 +345,7 @@ namespace CynoLin.DataClient
             string exch = string.Empty;
             string identif = string.Empty;
             // The exchange is the text after the last underscore; with no underscore both parts
-            // stay empty, which RequesHistoryData treats as a wrong symbol.
+            // stay empty, which RequestHistoryData treats as a wrong symbol.
             if (tmpUiSymbol.Length >= 2)
             {
                 exch = tmpUiSymbol[tmpUiSymbol.Length - 1];
@@ -555,7 +555,7 @@ namespace CynoLin.DataClient
             // Each exchange reloads its locally stored instruments before listeners are told.
             _instrumentsInfo.Value.ForEach(c => c.LoadInstruments());
 
-            OnExchagesLoaded(_instrumentsInfo.Value);
+            OnExchangesLoaded(_instrumentsInfo.Value);
         }
 
         private void OnServerInfoResult(object sender, DS_ServerInfoResult value)

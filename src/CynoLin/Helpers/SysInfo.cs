@@ -9,7 +9,7 @@ namespace CynoLin.Helpers
 {
     internal static class SysInfo
     {
-        public static string GetApplicaitonID()
+        public static string GetApplicationID()
         {
             // The result depends only on the first disk reporting a serial; if none does, it is
             // the hash of an empty string and equal on every such machine.

@@ -53,11 +53,11 @@ namespace VeltaLia.NinjaScript.Indicators
         {
             if (State == State.Historical)
             {
-                double openIntersest = Helpers.OpenInterestCache.Get(Bars, Time[0]);
+                double openInterest = Helpers.OpenInterestCache.Get(Bars, Time[0]);
                 // A cache miss returns 0, so the previous bar's value is carried forward; the
                 // first bar has no previous value and keeps 0.
-                if (openIntersest == 0 && CurrentBar > 0) openIntersest = Value[1];
-                Value[0] = openIntersest;
+                if (openInterest == 0 && CurrentBar > 0) openInterest = Value[1];
+                Value[0] = openInterest;
             }
             else
             {
