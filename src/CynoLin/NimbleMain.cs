@@ -639,14 +639,14 @@ namespace CynoLin
         private void InitRegistration()
         {
             // WPF windows need an STA thread, so registration runs its own dialog thread.
-            var x = new Thread(() =>
+            var thread = new Thread(() =>
             {
-                var w = new SettingsUI.RegisterApp(_info);
-                w.ShowDialog();
-                switch (w.OperationType)
+                var window = new SettingsUI.RegisterApp(_info);
+                window.ShowDialog();
+                switch (window.OperationType)
                 {
                     case SettingsUI.Helpers.OperationType.Register:
-                        if (ValidFields(_info, w))
+                        if (ValidFields(_info, window))
                         {
                             _api.RegisterRequest(_info);
                         }
@@ -663,8 +663,8 @@ namespace CynoLin
                         break;
                 }
             });
-            x.SetApartmentState(ApartmentState.STA);
-            x.Start();
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
         }
 
         private bool ValidFields(LicenseInfo value, Window hostWindow)

@@ -178,39 +178,39 @@ namespace CynoLin.Helpers
       {
         foreach (var element in instruments)
         {
-          var expire1 = element.Attribute("Expire");
+          var expireAttribute = element.Attribute("Expire");
           var date = DateTime.MinValue;
-          if (expire1 != null)
+          if (expireAttribute != null)
           {
-            date = DateTime.Parse(expire1.Value);
+            date = DateTime.Parse(expireAttribute.Value);
           }
 
           // An element without an expiry, or an instrument with no expiry, matches any month.
           // Otherwise only the month and year must agree.
-          var expire2 = date.Equals(DateTime.MinValue) ||
-                        (value.Expiry.Equals(Globals.MaxDate) ||
-                         (date.Month == value.Expiry.Month && date.Year == value.Expiry.Year));
+          var expiryMatches = date.Equals(DateTime.MinValue) ||
+                              (value.Expiry.Equals(Globals.MaxDate) ||
+                               (date.Month == value.Expiry.Month && date.Year == value.Expiry.Year));
 
-          var right = element.Attribute("OptionRight");
-          bool right2;
-          bool strike;
+          var rightAttribute = element.Attribute("OptionRight");
+          bool rightMatches;
+          bool strikeMatches;
           // Stock entries skip the right and strike checks, so the first element whose expiry
           // matches is taken.
           if (value.MasterInstrument.InstrumentType == InstrumentType.Stock)
           {
-            right2 = true;
-            strike = true;
+            rightMatches = true;
+            strikeMatches = true;
           }
           else
           {
-            right2 = right == null || right.Value == value.OptionRight.ToString();
-            var strike1 = element.Attribute("StrikePrice");
+            rightMatches = rightAttribute == null || rightAttribute.Value == value.OptionRight.ToString();
+            var strikeAttribute = element.Attribute("StrikePrice");
             // The strike is compared as invariant-culture text, so the stored attribute must be
             // formatted the same way.
-            strike = strike1 != null && strike1.Value == value.StrikePrice.ToString(CultureInfo.InvariantCulture);
+            strikeMatches = strikeAttribute != null && strikeAttribute.Value == value.StrikePrice.ToString(CultureInfo.InvariantCulture);
           }
 
-          if (expire2 && right2 && strike)
+          if (expiryMatches && rightMatches && strikeMatches)
           {
             var identifier = element.Attribute("Identifier");
             if (identifier == null) break;

@@ -17,7 +17,7 @@ namespace CynoLin.Helpers
     /// <summary>
     /// Cached after the first lookup or creation, so the database is queried only once per process.
     /// </summary>
-    private static TradingHours _tmpTradingHours;
+    private static TradingHours _defaultTradingHours;
     private const string _dfHoursName = "Global_Hours";
 
     internal static void UpdateInstruments(LocalInstruments storage)
@@ -127,7 +127,7 @@ namespace CynoLin.Helpers
     /// </summary>
     private static TradingHours DefaultTradingHours()
     {
-      var r = _tmpTradingHours ?? TradingHours.Get(_dfHoursName);
+      var r = _defaultTradingHours ?? TradingHours.Get(_dfHoursName);
       if (r == null)
       {
         r = new TradingHours()
@@ -184,7 +184,7 @@ namespace CynoLin.Helpers
         r.SnapShotPersist(true);
       }
 
-      _tmpTradingHours = r;
+      _defaultTradingHours = r;
       return r;
     }
 

@@ -51,11 +51,11 @@ namespace CynoLin.Helpers
 
             try
             {
-                using (ManagementClass diskDrive = new ManagementClass(scope, new ManagementPath("Win32_ComputerSystemProduct"), new ObjectGetOptions()))
+                using (ManagementClass systemProduct = new ManagementClass(scope, new ManagementPath("Win32_ComputerSystemProduct"), new ObjectGetOptions()))
                 {
-                    foreach (ManagementObject drive in diskDrive.GetInstances())
-                        if (drive.Properties["UUID"].Value != null)
-                            return drive.Properties["UUID"].Value.ToString();
+                    foreach (ManagementObject product in systemProduct.GetInstances())
+                        if (product.Properties["UUID"].Value != null)
+                            return product.Properties["UUID"].Value.ToString();
                 }
             }
             catch
@@ -68,11 +68,11 @@ namespace CynoLin.Helpers
         {
             MD5 md5 = MD5.Create();
             // Hashes UTF-16 bytes; changing the encoding would change every ID derived from it.
-            byte[] foo = md5.ComputeHash(Encoding.Unicode.GetBytes(value));
+            byte[] hash = md5.ComputeHash(Encoding.Unicode.GetBytes(value));
 
             StringBuilder sb = new StringBuilder();
 
-            foreach(byte b in foo)
+            foreach(byte b in hash)
                 sb.Append(b.ToString("X2"));
 
             return sb.ToString();
