@@ -32,8 +32,7 @@ namespace CynoLin.Cache
         public static LocalSettings Load()
         {
             var xml = FileHelper.LoadFile(FILENAME, FOLDER);
-            var ls = XmlDeSerialize<LocalSettings>(xml) ?? new LocalSettings();
-            return ls;
+            return XmlDeSerialize<LocalSettings>(xml) ?? new LocalSettings();
         }
     }
 }

@@ -30,7 +30,7 @@ namespace CynoLin.DataClient
         private string _authenticationKey = string.Empty;
         private bool _isCheckLicense = true;
         private string _host = "feed-server.example";
-        private int _port = 4525;
+        private int _port = Settings.DATAPROVIDER_PORT;
         private readonly object _locker = new object();
         private readonly Dictionary<string, Tuple<string, string>> _realtimeSubscriptions = new Dictionary<string, Tuple<string, string>>();
 
@@ -226,8 +226,7 @@ namespace CynoLin.DataClient
 
         private void OnExchangesLoaded(List<LocalInstruments> Exchanges)
         {
-            var handler = ExchangeLoaded;
-            handler?.Invoke(Exchanges);
+            ExchangeLoaded?.Invoke(Exchanges);
         }
 
 
@@ -236,8 +235,7 @@ namespace CynoLin.DataClient
 
         private void OnInstrumentsLoaded(string exchange)
         {
-            var eve = InstrumentsLoaded;
-            eve?.Invoke(exchange);
+            InstrumentsLoaded?.Invoke(exchange);
         }
 
         internal delegate void ServerError(string message);
@@ -245,8 +243,7 @@ namespace CynoLin.DataClient
 
         private void OnServerEror(string message)
         {
-            var eve = OnServerError;
-            eve?.Invoke(message);
+            OnServerError?.Invoke(message);
         }
         #endregion 
 

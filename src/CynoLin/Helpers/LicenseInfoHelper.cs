@@ -13,8 +13,7 @@ namespace CynoLin.Helpers
     {
       var first = id.Substring(0, 4);
       var last = id.Substring(id.Length - 4);
-      var hidden = first + "-XXXX-" + last;
-      return hidden;
+      return first + "-XXXX-" + last;
     }
   }
 }

@@ -64,8 +64,7 @@ namespace CynoLin.SettingsUI
             {
                 // The follow-up dialog is modal on top of this one. The transfer window stays open
                 // afterwards.
-                var fr = new LicenseTransferComplete();
-                fr.ShowDialog();
+                new LicenseTransferComplete().ShowDialog();
             }
             else
             {
