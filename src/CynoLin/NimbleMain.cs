@@ -167,9 +167,8 @@ namespace CynoLin
                         {
                             continue;
                         }
-                        // Minute and hourly bar times are moved one second later before adding.
-                        // The bar would otherwise be lost during a bulk add, which the existing
-                        // note on this line calls out.
+                        // Minute and hourly bar times are moved one second later before adding,
+                        // as the platform would otherwise lose a bar during a bulk add.
                         if (periodicity == nimbleStream.DataStream.HistoryType.Minute || periodicity == nimbleStream.DataStream.HistoryType.Hourly) // bug in veltalia , we lose data of one candle while adding bulk data
                         {
                             item.LastTradeTime = item.LastTradeTime.AddSeconds(1);

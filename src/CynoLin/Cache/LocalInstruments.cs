@@ -50,7 +50,7 @@ namespace CynoLin.Cache
                         if (Instruments.Count == 0)
                             LoadInstruments();
 
-                        result = Instruments.Count; ;
+                        result = Instruments.Count;
                     }
                 }
                 catch (Exception e)

@@ -547,7 +547,7 @@ namespace CynoLin.DataClient
             {
                 _client.GetLastExchangesMessage(item.Value, "");
                 _client.GetLastMarketMessage(item.Value, "");
-                _instrumentsInfo.Value.Add(new LocalInstruments { Exchange = item.Value }); ;
+                _instrumentsInfo.Value.Add(new LocalInstruments { Exchange = item.Value });
             }
             // Each exchange reloads its locally stored instruments before listeners are told.
             _instrumentsInfo.Value.ForEach(c => c.LoadInstruments());
